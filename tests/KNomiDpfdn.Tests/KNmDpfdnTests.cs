@@ -152,7 +152,6 @@ namespace KNomiDpfdn.Tests
             object parametros = null;
             Iniciar();
             Assert.Contains("Proveedor desconocido: NADA", Assert.Throws<COMException>(() => gateway.AS_GetParams("NADA", ref owner)).Message);
-            Escribir("EMP");
             Assert.Contains("Comando desconocido: TRUNCATE", Assert.Throws<COMException>(() => gateway.AS_Execute("EMP", "TRUNCATE", ref parametros, ref owner)).Message);
         }
 
