@@ -56,7 +56,7 @@ namespace KNomiDpfdn.Tests
         public void Dispose()
         {
             gateway.Dispose();
-            if (host != null) { host.Close(); }
+            host.Close();
         }
 
         [Fact]
