@@ -21,7 +21,7 @@ namespace KactusServer
         {
             Clave = clave;
             Inactividad = TimeSpan.FromSeconds(segundos);
-            AddServiceEndpoint(typeof(IKNmDpfdnWCF), new NetTcpBinding(SecurityMode.None), "IKNmDpfdnWCF");
+            AddServiceEndpoint(typeof(IKNmDpfdnWCF), new NetTcpBinding(SecurityMode.Transport), "IKNmDpfdnWCF");
         }
 
         public static Servidor Abrir(int puerto, string clave, int segundos)

@@ -170,13 +170,13 @@ namespace KNomiDpfdn.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ConLaSesionCaida_DevuelveCeroYElErrorDeComunicacion()
+        public void ProgramLogin_ConLaSesionCaida_DevuelveUnoYElErrorDeComunicacion()
         {
             object datos;
             string error;
             Iniciar(1);
             Thread.Sleep(1500);
-            Assert.Equal(0, Entrar("secreto", out datos, out error));
+            Assert.Equal(1, Entrar("secreto", out datos, out error));
             Assert.Equal(0, datos);
             Assert.NotEmpty(error);
         }

@@ -10,7 +10,7 @@ namespace KactusDiscovery
         public ServiceWrapper(string server, string port)
         {
             EndpointAddress direccion = new EndpointAddress("net.tcp://" + server + ":" + port + "/" + typeof(T).Name);
-            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion).CreateChannel();
+            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), direccion).CreateChannel();
         }
     }
 }
