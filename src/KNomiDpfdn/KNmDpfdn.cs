@@ -1,6 +1,5 @@
 using KactusDiscovery;
 using KNmDpfdnBD.ServiceReference;
-using Microsoft.Win32;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
@@ -535,7 +534,7 @@ namespace KNmDpfdnBD
         {
             if (com != null)
             {
-                if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
                 }
