@@ -10,7 +10,7 @@ namespace KNmDpfdnBD
     [Guid("B0254E82-4034-4988-9BFF-D462ADA27C26")]
     public interface IAppServerGateway
     { 
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -40,8 +40,8 @@ namespace KNmDpfdnBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -512,18 +512,18 @@ namespace KNmDpfdnBD
         }
         private  void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw (new COMException(g_Txterror));
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmDpfdnWCF>(valueA, valueB).Channel;
+            g_server = server;
+            g_port = port;
+            com = new ServiceWrapper<IKNmDpfdnWCF>(server, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
