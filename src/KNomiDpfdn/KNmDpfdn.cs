@@ -43,7 +43,7 @@ namespace KNmDpfdnBD
         private string g_server;
         private string g_port;
 
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -158,7 +158,7 @@ namespace KNmDpfdnBD
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -184,7 +184,7 @@ namespace KNmDpfdnBD
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -209,7 +209,7 @@ namespace KNmDpfdnBD
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -234,7 +234,7 @@ namespace KNmDpfdnBD
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -258,7 +258,7 @@ namespace KNmDpfdnBD
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -327,11 +327,11 @@ namespace KNmDpfdnBD
             }
             catch (CommunicationException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + Message));
+                throw (new COMException(e.GetType().FullName + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -353,11 +353,11 @@ namespace KNmDpfdnBD
             }
             catch (CommunicationException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -377,11 +377,11 @@ namespace KNmDpfdnBD
             }
             catch (CommunicationException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -404,11 +404,11 @@ namespace KNmDpfdnBD
             }
             catch (CommunicationException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -430,11 +430,11 @@ namespace KNmDpfdnBD
             }
             catch (CommunicationException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (Exception e)
             {
@@ -455,11 +455,11 @@ namespace KNmDpfdnBD
             }
             catch (CommunicationException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (TimeoutException e)
             {
-                throw (new COMException(e.GetType().FullName + "  " + Message));
+                throw (new COMException(e.GetType().FullName + "  " + MensajeInactividad));
             }
             catch (Exception e)
             {
