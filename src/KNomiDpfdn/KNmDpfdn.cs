@@ -272,7 +272,6 @@ namespace KNmDpfdnBD
             {
                 g_data_in = p_data_in;
                 object[] paramIn = (object[])p_data_in, paramOut;
-                paramOut = new object[0];
 
                 int resError = com.ProgramLogin(paramIn, out paramOut, out p_txtError);
                 p_data_out = paramOut;
@@ -344,8 +343,7 @@ namespace KNmDpfdnBD
         {
             try
             {
-                DateTime fecha = com.BuscarFechaServidor();
-                return fecha;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -421,8 +419,7 @@ namespace KNmDpfdnBD
             try
             {
                 object[] paramIn = (object[])pDataIN;
-                int error = com.GenerarRMT(paramIn);
-                return error;
+                return com.GenerarRMT(paramIn);
             }
             catch (FaultException e)
             {
@@ -472,7 +469,6 @@ namespace KNmDpfdnBD
             try
             {
                 object[] paramIn = (object[])pDataIN, paramOut;
-                paramOut = new object[0];
 
                 int resError = com.EjecutarSQL(paramIn, out paramOut, out pStError);
                 pDataOUT = paramOut;
@@ -487,7 +483,6 @@ namespace KNmDpfdnBD
             {
                 InicializaServer();
                 object[] paramIn = (object[])pDataIN, paramOut;
-                paramOut = new object[0];
 
                 int resError = com.EjecutarSQL(paramIn, out paramOut, out pStError);
                 pDataOUT = paramOut;
@@ -498,7 +493,6 @@ namespace KNmDpfdnBD
             {
                 InicializaServer();
                 object[] paramIn = (object[])pDataIN, paramOut;
-                paramOut = new object[0];
 
                 int resError = com.EjecutarSQL(paramIn, out paramOut, out pStError);
                 pDataOUT = paramOut;
